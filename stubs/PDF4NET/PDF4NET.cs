@@ -28,21 +28,24 @@ namespace O2S.Components.PDF4NET
 		public PDFViewerPreferences ViewerPreferences;
 		public PDFOutlines Outlines;
 
-		public PDFDocument()
+		public PDFDocument() : this(new PdfDocument())
 		{
-			pdf = new PdfDocument();
-			ViewerPreferences = new PDFViewerPreferences(pdf);
-			Outlines = new PDFOutlines(pdf);
 		}
 
 		// Opens an existing PDF; its pages are PDFImportedPage objects.
-		public PDFDocument(string fileName) : this()
+		public PDFDocument(string fileName) : this(PdfReader.Open(fileName, PdfDocumentOpenMode.Import))
 		{
-			pdf = PdfReader.Open(fileName, PdfDocumentOpenMode.Import);
 			foreach (PdfPage page in pdf.Pages)
 			{
 				Pages.Add(new PDFImportedPage(page));
 			}
+		}
+
+		PDFDocument(PdfDocument pdf)
+		{
+			this.pdf = pdf;
+			ViewerPreferences = new PDFViewerPreferences(pdf);
+			Outlines = new PDFOutlines(pdf);
 		}
 
 		public PdfDocumentInformation DocumentInformation
