@@ -196,7 +196,7 @@ namespace O2S.Components.PDF4NET.Graphics
 
 	public class PDFFont
 	{
-		static XGraphics measureContext;
+		static XGraphics measureContext = XGraphics.CreateMeasureContext(new XSize(1000, 1000), XGraphicsUnit.Point, XPageDirection.Downwards, null);
 		internal XFont font;
 
 		public PDFFont(FontFace fontFace, float size)
@@ -204,7 +204,6 @@ namespace O2S.Components.PDF4NET.Graphics
 			if (GlobalFontSettings.FontResolver == null)
 			{
 				GlobalFontSettings.FontResolver = new LiberationFontResolver();
-				measureContext = XGraphics.CreateMeasureContext(new XSize(1000, 1000), XGraphicsUnit.Point, XPageDirection.Downwards, null);
 			}
 			font = new XFont(fontFace.ToString(), size);
 		}
@@ -362,17 +361,20 @@ namespace O2S.Components.PDF4NET.PDFFile
 			byte[] row = new byte[pixels.Stride];
 			for (int y = 0; y < height; y++)
 			{
-				for (int x = 0; x < width && bits == 8; x++)
-				{
-					// The bitmap's order is blue, green, red.
-					for (int c = 0; c < 3; c++)
-					{
-						row[x * 3 + c] = data[y * rowLength + (gray ? x : x * 3 + 2 - c)];
-					}
-				}
 				if (bits == 1)
 				{
 					Array.Copy(data, y * rowLength, row, 0, rowLength);
+				}
+				else
+				{
+					for (int x = 0; x < width; x++)
+					{
+						// The bitmap's order is blue, green, red.
+						for (int c = 0; c < 3; c++)
+						{
+							row[x * 3 + c] = data[y * rowLength + (gray ? x : x * 3 + 2 - c)];
+						}
+					}
 				}
 				Marshal.Copy(row, 0, pixels.Scan0 + y * pixels.Stride, pixels.Stride);
 			}
