@@ -127,6 +127,10 @@ namespace Chrono_sharepoint_conn
             Assert.True(Directory.Exists(Stored("Invoices/2026/December")));
             Assert.Equal("0", Request("<procedure name='createfolder' param1='Invoices' param2='2026/December' />").GetAttribute("outcode"));
             Assert.Equal("1", Request("<procedure name='createfolder' param1='Archive' param2='2026' />").GetAttribute("outcode"));
+            Assert.Equal("0", Request("<procedure name='createfolder' param1='Invoices' param2='/Drafts' />").GetAttribute("outcode"));
+            Assert.True(Directory.Exists(Stored("Invoices/Drafts")));
+            Assert.Equal("0", Request("<procedure name='createfolder' param1='Invoices' param2='/Reports/2026' />").GetAttribute("outcode"));
+            Assert.True(Directory.Exists(Stored("Invoices/Reports/2026")));
         }
 
         [Fact]
@@ -144,6 +148,7 @@ namespace Chrono_sharepoint_conn
         [Theory]
         [InlineData("<procedure name='getapplist' />", "Node connect cannot be null", "")]
         [InlineData("<procedure name='getapplist' />", "Parameter connect/timeout cannot be null", "<connect server='http://127.0.0.1:9/' credentialstype='' user='' password='' domain='' />")]
+        [InlineData("<procedure name='getappdescription' param1='Archive' />", "List does not exist: Archive", null)]
         [InlineData("<procedure name='deletelist' param1='Documents' />", "Parameter procedure/name is not valid (deletelist)", null)]
         [InlineData("<procedure name='uploaddocument' param1='Documents' param2='' param3='a.pdf' param4='/nonexistent/a.pdf' />", "Could not find", null)]
         public void BadRequestsGiveOutcodeOneWithTheError(string procedure, string error, string connect)

@@ -72,7 +72,7 @@ namespace Chrono_sharepoint_conn
             string[] arrFolders = fullPath.Split('/');
             if (arrFolders.Length > 0)
             {
-                string rootFolder = arrFolders[0];
+                string rootFolder = arrFolders[0].Replace(":", "_");
 
                 for (int i = 1; i < arrFolders.Length; i++)
                 {
@@ -81,9 +81,9 @@ namespace Chrono_sharepoint_conn
                         return false;
                     }
 
-                    // The parent grows only after the segment exists, so the next segment nests
-                    // under it.
-                    rootFolder += "/" + arrFolders[i];
+                    // The parent grows only after the segment exists, under the name it was
+                    // created with, so the next segment nests under it.
+                    rootFolder += "/" + arrFolders[i].Replace(":", "_");
                 }
 
             }
@@ -443,7 +443,7 @@ namespace Chrono_sharepoint_conn
             try
             {
 
-                  string[] items = procedure_param2.Split('/');
+                  string[] items = procedure_param2.TrimStart('/').Split('/');
                   if (items.Length == 1)
                   {
                          if (folder.StartsWith("/") == false) folder = "/" + folder;
@@ -590,6 +590,8 @@ namespace Chrono_sharepoint_conn
             }
             catch (Exception e)
             {
+                    if (writer != null) writer.Close();
+
                     err_writer = new XmlTextWriter(outfile, null);
                     err_writer.WriteStartElement("Chrono_sharepoint_conn");
                     err_writer.WriteAttributeString("outcode", "1");
@@ -704,6 +706,8 @@ namespace Chrono_sharepoint_conn
             }
               catch (Exception e)
               {
+                  if (writer != null) writer.Close();
+
                   err_writer = new XmlTextWriter(outfile, null);
                   err_writer.WriteStartElement("Chrono_sharepoint_conn");
                   err_writer.WriteAttributeString("outcode", "1");
