@@ -155,7 +155,8 @@ namespace chronocvpdft
 			Run(() => new PDFTJoinPages().DoGeneratePDFt(job, Path.Combine(dir, "result.xml")));
 			PdfDocument document = PdfReader.Open(Path.Combine(dir, "joined.pdf"), PdfDocumentOpenMode.Import);
 			Assert.Equal(4, document.PageCount);
-			Assert.Equal("Second batch", document.Outlines[2].Title);
+			Assert.Equal(2, document.Outlines.Count);
+			Assert.Equal("Second batch", document.Outlines[1].Title);
 			Assert.Equal("Invoices", document.Info.Title);
 			Assert.Contains("Lieferschein", PdfToText(Path.Combine(dir, "joined.pdf")));
 		}

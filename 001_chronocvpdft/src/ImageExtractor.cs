@@ -90,6 +90,7 @@ namespace chronocvpdft
 					{
 						Console.WriteLine("Exception: " + infile + " - " + exp.Message);
 					}
+					images[j].Dispose();
 
 				}
 			}

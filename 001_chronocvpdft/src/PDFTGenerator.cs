@@ -29,6 +29,7 @@ namespace chronocvpdft
 			macrodoc = new XmlDocument();
 			macroreader.WhitespaceHandling = WhitespaceHandling.None;    
 			macrodoc.Load(macroreader);
+			macroreader.Close();
 		
 			XmlNode nodeOutputFilename = macrodoc.SelectSingleNode(@"//chronocvpdft/document/outputfilename");
 			if (nodeOutputFilename == null) 
@@ -158,6 +159,7 @@ namespace chronocvpdft
 				{
 					DrawHOCR(pagePDF, srchocr, ((Bitmap)image).HorizontalResolution, ((Bitmap)image).VerticalResolution);
 				}
+				image.Dispose();
 				page_count++;
 			}
 
@@ -203,9 +205,9 @@ namespace chronocvpdft
 								string xtitle = childNode.Attributes["title"].Value;
 
 
-								foreach (string tmp in xtitle.Split(';')) 
+								foreach (string part in xtitle.Split(';')) 
 								{    
-									tmp.Trim();
+									string tmp = part.Trim();
 
 									if(tmp.Substring(0,8)=="x_wconf ")
 									{
@@ -262,6 +264,7 @@ namespace chronocvpdft
 				reader = XmlReader.Create(srchocr, settings);
 				docHOCR = new System.Xml.XmlDocument();
 				docHOCR.Load(reader);
+				reader.Close();
 			}
 			catch(Exception exp) 
 			{

@@ -23,6 +23,7 @@ namespace chronocvpdft
 			macrodoc = new XmlDocument();
 			macroreader.WhitespaceHandling = WhitespaceHandling.None;    
 			macrodoc.Load(macroreader);
+			macroreader.Close();
 		
 			XmlNode nodeOutputFilename = macrodoc.SelectSingleNode(@"//chronocvpdft/document/outputfilename");
 			if (nodeOutputFilename == null) 
@@ -90,7 +91,7 @@ namespace chronocvpdft
 					{
 						String xbookmark = item.Attributes["bookmark"].Value;
 						
-						if((xbookmark != null) && (xbookmark != "")) 
+						if((xbookmark != null) && (xbookmark != "") && (i == 0)) 
 						{
 							doc.ViewerPreferences.DisplayMode = DisplayMode.OutlinesThumbs;
 
