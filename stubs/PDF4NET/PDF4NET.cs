@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
 using O2S.Components.PDF4NET.Graphics;
 using O2S.Components.PDF4NET.Graphics.Shapes;
@@ -340,6 +341,13 @@ namespace O2S.Components.PDF4NET.PDFFile
 			return images.ToArray();
 		}
 
+		static PdfItem Resolve(PdfItem item)
+		{
+			return item is PdfReference ? ((PdfReference)item).Value : item;
+		}
+
+		// DeviceGray or DeviceRGB samples of 8 bits or 1 bit, or indices of 1, 2, 4 or 8 bits into
+		// the lookup table of an Indexed colour space over one of them.
 		static Bitmap ToBitmap(PdfDictionary image)
 		{
 			if (image.Elements.GetName("/Filter") == "/DCTDecode")
@@ -350,14 +358,33 @@ namespace O2S.Components.PDF4NET.PDFFile
 			int height = image.Elements.GetInteger("/Height");
 			int bits = image.Elements.GetInteger("/BitsPerComponent");
 			byte[] data = image.Stream.UnfilteredValue;
-			bool gray = image.Elements.GetName("/ColorSpace") == "/DeviceGray";
-			if (bits != 1 && bits != 8 || !gray && image.Elements.GetName("/ColorSpace") != "/DeviceRGB")
+			PdfItem space = Resolve(image.Elements["/ColorSpace"]);
+			PdfArray indexed = space as PdfArray;
+			byte[] lookup = null;
+			if (indexed != null && indexed.Elements.GetName(0) == "/Indexed")
+			{
+				space = Resolve(indexed.Elements[1]);
+				PdfItem table = Resolve(indexed.Elements[3]);
+				lookup = table is PdfDictionary ? ((PdfDictionary)table).Stream.UnfilteredValue : Array.ConvertAll(((PdfString)table).Value.ToCharArray(), c => (byte)c);
+			}
+			bool gray = space.ToString() == "/DeviceGray";
+			if (!gray && space.ToString() != "/DeviceRGB" || bits != 1 && bits != 8 && (lookup == null || bits != 2 && bits != 4))
 			{
 				throw new NotSupportedException("image of " + bits + " bits in " + image.Elements["/ColorSpace"]);
 			}
+			int components = gray ? 1 : 3;
 			Bitmap bitmap = new Bitmap(width, height, bits == 1 ? PixelFormat.Format1bppIndexed : PixelFormat.Format24bppRgb);
+			if (bits == 1 && lookup != null)
+			{
+				ColorPalette palette = bitmap.Palette;
+				for (int k = 0; k < 2 && k * components < lookup.Length; k++)
+				{
+					palette.Entries[k] = Color.FromArgb(lookup[k * components], lookup[k * components + components / 3], lookup[k * components + components / 3 * 2]);
+				}
+				bitmap.Palette = palette;
+			}
 			BitmapData pixels = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
-			int rowLength = bits == 1 ? (width + 7) / 8 : width * (gray ? 1 : 3);
+			int rowLength = (width * bits * (lookup == null ? components : 1) + 7) / 8;
 			byte[] row = new byte[pixels.Stride];
 			for (int y = 0; y < height; y++)
 			{
@@ -372,7 +399,16 @@ namespace O2S.Components.PDF4NET.PDFFile
 						// The bitmap's order is blue, green, red.
 						for (int c = 0; c < 3; c++)
 						{
-							row[x * 3 + c] = data[y * rowLength + (gray ? x : x * 3 + 2 - c)];
+							int offset = gray ? 0 : 2 - c;
+							if (lookup == null)
+							{
+								row[x * 3 + c] = data[y * rowLength + x * components + offset];
+							}
+							else
+							{
+								int index = data[y * rowLength + x * bits / 8] >> (8 - bits - x * bits % 8) & (1 << bits) - 1;
+								row[x * 3 + c] = lookup[index * components + offset];
+							}
 						}
 					}
 				}
