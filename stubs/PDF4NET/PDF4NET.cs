@@ -379,7 +379,7 @@ namespace O2S.Components.PDF4NET.PDFFile
 				ColorPalette palette = bitmap.Palette;
 				for (int k = 0; k < 2 && k * components < lookup.Length; k++)
 				{
-					palette.Entries[k] = Color.FromArgb(lookup[k * components], lookup[k * components + components / 3], lookup[k * components + components / 3 * 2]);
+					palette.Entries[k] = Color.FromArgb(lookup[k * components], lookup[k * components + (gray ? 0 : 1)], lookup[k * components + (gray ? 0 : 2)]);
 				}
 				bitmap.Palette = palette;
 			}
@@ -396,19 +396,19 @@ namespace O2S.Components.PDF4NET.PDFFile
 				{
 					for (int x = 0; x < width; x++)
 					{
+						// The pixel's colour is its own samples, or the lookup table's entry that
+						// its index names.
+						byte[] source = data;
+						int start = y * rowLength + x * components;
+						if (lookup != null)
+						{
+							source = lookup;
+							start = (data[y * rowLength + x * bits / 8] >> (8 - bits - x * bits % 8) & (1 << bits) - 1) * components;
+						}
 						// The bitmap's order is blue, green, red.
 						for (int c = 0; c < 3; c++)
 						{
-							int offset = gray ? 0 : 2 - c;
-							if (lookup == null)
-							{
-								row[x * 3 + c] = data[y * rowLength + x * components + offset];
-							}
-							else
-							{
-								int index = data[y * rowLength + x * bits / 8] >> (8 - bits - x * bits % 8) & (1 << bits) - 1;
-								row[x * 3 + c] = lookup[index * components + offset];
-							}
+							row[x * 3 + c] = source[start + (gray ? 0 : 2 - c)];
 						}
 					}
 				}
