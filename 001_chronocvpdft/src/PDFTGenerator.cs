@@ -101,8 +101,8 @@ namespace chronocvpdft
 				}
 
 				System.Drawing.Image image           = new Bitmap(srcimage);
-				double width_inmm  = (((Bitmap)image).Width / ((Bitmap)image).HorizontalResolution *25.4);
-				double height_inmm = (((Bitmap)image).Height / ((Bitmap)image).VerticalResolution *25.4);
+				double width_inmm  = (image.Width / image.HorizontalResolution *25.4);
+				double height_inmm = (image.Height / image.VerticalResolution *25.4);
 
 				PDFPage pagePDF = doc.AddPage();
 
@@ -148,7 +148,7 @@ namespace chronocvpdft
 
 				if(strBitcoderQuality != "0")
 				{
-					pagePDF.Canvas.DrawImage(srcimage, 0, 0, pagePDF.Width, pagePDF.Height, 0, KeepAspectRatio.None, (long)Convert.ToInt16(strBitcoderQuality));
+					pagePDF.Canvas.DrawImage(srcimage, 0, 0, pagePDF.Width, pagePDF.Height, 0, KeepAspectRatio.None, Convert.ToInt16(strBitcoderQuality));
 				}
 				else
 				{
@@ -157,7 +157,7 @@ namespace chronocvpdft
 	
 				if(srchocr!=null)
 				{
-					DrawHOCR(pagePDF, srchocr, ((Bitmap)image).HorizontalResolution, ((Bitmap)image).VerticalResolution);
+					DrawHOCR(pagePDF, srchocr, image.HorizontalResolution, image.VerticalResolution);
 				}
 				image.Dispose();
 				page_count++;
@@ -176,7 +176,7 @@ namespace chronocvpdft
 	
 		private static float px_tomm(int px,float resinch)
 		{
-			return (float)(px/(float)(resinch) *25.4);
+			return (float)(px/resinch *25.4);
 		}
 
 		private static bool populate_hocr(System.Xml.XmlNode item, PDFPage pagePDF, double pw_res, double ph_res)
