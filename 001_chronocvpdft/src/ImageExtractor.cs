@@ -77,7 +77,7 @@ namespace chronocvpdft
 
 
 							EncoderParameters myEncoderParameters = new EncoderParameters(1);
-							EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, 4L);
+							EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)EncoderValue.CompressionCCITT4);
 							myEncoderParameters.Param[0] = myEncoderParameter;
 							oImg.Save(fname, myImageCodecInfo, myEncoderParameters);
 						}

@@ -53,7 +53,7 @@ namespace chronocvpdft
 			PDFDocument doc = new PDFDocument();
 
 			int i;
-			for(i=0;i<128;i++)
+			for(i=0;i<fonts.Length;i++)
 			{
 				fonts[i] = new PDFFont(FontFace.Arial, (1+i));
 			}
@@ -222,7 +222,7 @@ namespace chronocvpdft
 											rect.Width = System.Convert.ToInt32(tmp2[3]);
 											rect.Height = System.Convert.ToInt32(tmp2[4]);
 										}
-										for(int i=0; i<128;i++)
+										for(int i=0; i<fonts.Length;i++)
 										{
 											float resFONT = fonts[i].MeasureString(childNode.InnerText)/2.7f;
 											float resPX = px_tomm(rect.Width-rect.X,(float)pw_res);
