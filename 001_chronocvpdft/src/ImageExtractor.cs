@@ -47,8 +47,7 @@ namespace chronocvpdft
 
 			for(i = 0; i < doc.Pages.Count;i++)
 			{
-				O2S.Components.PDF4NET.PDFFile.PDFImportedPage pg;
-				pg = doc.Pages[i] as O2S.Components.PDF4NET.PDFFile.PDFImportedPage;
+				O2S.Components.PDF4NET.PDFFile.PDFImportedPage pg = doc.Pages[i] as O2S.Components.PDF4NET.PDFFile.PDFImportedPage;
 				
 				System.Drawing.Bitmap[] images;
 				try

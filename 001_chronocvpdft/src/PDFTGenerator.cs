@@ -106,7 +106,7 @@ namespace chronocvpdft
 
 				PDFPage pagePDF = doc.AddPage();
 
-				String strBitcoderQuality = "0";
+				String strJPEGQuality = "0";
 
 				try
 				{
@@ -130,7 +130,7 @@ namespace chronocvpdft
 
 					if((x_JPEGCOMPRESSION!= null) && (x_JPEGCOMPRESSION!= ""))
 					{
-						strBitcoderQuality = x_JPEGCOMPRESSION;
+						strJPEGQuality = x_JPEGCOMPRESSION;
 					}
 				}
 				catch(Exception exp) 
@@ -146,9 +146,9 @@ namespace chronocvpdft
 
 				System.Console.WriteLine("Processing page (" + width_inmm.ToString() + " x " + height_inmm.ToString() + "): " + page_count.ToString());
 
-				if(strBitcoderQuality != "0")
+				if(strJPEGQuality != "0")
 				{
-					pagePDF.Canvas.DrawImage(srcimage, 0, 0, pagePDF.Width, pagePDF.Height, 0, KeepAspectRatio.None, Convert.ToInt16(strBitcoderQuality));
+					pagePDF.Canvas.DrawImage(srcimage, 0, 0, pagePDF.Width, pagePDF.Height, 0, KeepAspectRatio.None, Convert.ToInt16(strJPEGQuality));
 				}
 				else
 				{

@@ -72,7 +72,6 @@ namespace chronocvpdft
 			}
 			doc.DocumentInformation.Creator = "ScanSuite (http://www.scansuite.example)";
 			        
-			int page_count = 1;
 			foreach (XmlNode item in nodesPages) 
 			{
 				string srcimage = item.Attributes["srcimage"].Value;
@@ -82,8 +81,7 @@ namespace chronocvpdft
 				int i;
 				for(i=0;i<srcPDF.PagesCount;i++)
 				{
-					O2S.Components.PDF4NET.PDFFile.PDFImportedPage tmppage = null;
-					tmppage = srcPDF.ExtractPage(i);
+					O2S.Components.PDF4NET.PDFFile.PDFImportedPage tmppage = srcPDF.ExtractPage(i);
 					
 					doc.AddPage(tmppage);
 
@@ -103,7 +101,6 @@ namespace chronocvpdft
 						System.Console.WriteLine("Exception: " + exp.Message);
 					}
 					
-					page_count++;
 
 				}
 			}
