@@ -3,7 +3,6 @@ using System.Xml;
 using System.IO;
 using System.Net;
 using System.Globalization;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 
 
 namespace Chrono_sharepoint_conn
@@ -68,8 +67,7 @@ namespace Chrono_sharepoint_conn
         private static bool CreateFolder(string listName, string destinationFolder)
         {
 
-            string fullPath = destinationFolder;
-            string[] arrFolders = fullPath.Split('/');
+            string[] arrFolders = destinationFolder.Split('/');
             if (arrFolders.Length > 0)
             {
                 string rootFolder = arrFolders[0].Replace(":", "_");
@@ -102,9 +100,9 @@ namespace Chrono_sharepoint_conn
             lasterror = "";
             try
             {
-                Chrono_sharepoint_conn.ListsWebService.Lists l = new ListsWebService.Lists();
-                l.Url = server + "_vti_bin/lists.asmx";
-                l.Credentials = CreateCredentials();
+                Chrono_sharepoint_conn.ListsWebService.Lists lists = new ListsWebService.Lists();
+                lists.Url = server + "_vti_bin/lists.asmx";
+                lists.Credentials = CreateCredentials();
 
                 //the Name參數 can not contain the following characters: \ / : * ? " < > | # { } % ~ &
                 newFolderName = newFolderName.Replace(":", "_");
@@ -136,7 +134,7 @@ namespace Chrono_sharepoint_conn
                 elBatch.InnerXml = newBatchXML;
 
                 // create folders
-                XmlNode resultNode = l.UpdateListItems(listName, elBatch);
+                XmlNode resultNode = lists.UpdateListItems(listName, elBatch);
 
                 // returned value
                 if (resultNode != null && (resultNode.FirstChild.FirstChild.InnerText == FOLDER_EXISTS || resultNode.FirstChild.FirstChild.InnerText == SUCCESS))
@@ -516,11 +514,11 @@ namespace Chrono_sharepoint_conn
           
             try
             {
-                Chrono_sharepoint_conn.ListsWebService.Lists l = new ListsWebService.Lists();
-                l.Url = server + "_vti_bin/lists.asmx";
-                l.Credentials = CreateCredentials();
+                Chrono_sharepoint_conn.ListsWebService.Lists lists = new ListsWebService.Lists();
+                lists.Url = server + "_vti_bin/lists.asmx";
+                lists.Credentials = CreateCredentials();
 
-                XmlNode ndLists = l.GetListCollection();
+                XmlNode ndLists = lists.GetListCollection();
                 if (ndLists != null)
                 {
                     writer = new XmlTextWriter(outfile, null);
@@ -624,9 +622,9 @@ namespace Chrono_sharepoint_conn
             XmlTextWriter writer = null;
             try
             {
-                Chrono_sharepoint_conn.ListsWebService.Lists l = new ListsWebService.Lists();
-                l.Url = server + "_vti_bin/lists.asmx";
-                l.Credentials = CreateCredentials();
+                Chrono_sharepoint_conn.ListsWebService.Lists lists = new ListsWebService.Lists();
+                lists.Url = server + "_vti_bin/lists.asmx";
+                lists.Credentials = CreateCredentials();
 
                 writer = new XmlTextWriter(outfile, null);
                 writer.WriteStartDocument();
@@ -635,7 +633,7 @@ namespace Chrono_sharepoint_conn
                 writer.WriteAttributeString("procedure", "getappdescription");
                 writer.WriteAttributeString("version", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
 
-                XmlNode ndList = l.GetList(procedure_param1);
+                XmlNode ndList = lists.GetList(procedure_param1);
                 XmlNode ndFields = ndList.FirstChild;
                  
                         foreach (XmlNode node in ndFields.ChildNodes)
@@ -738,15 +736,14 @@ namespace Chrono_sharepoint_conn
             {
                 string app = procedure_param1;
                 string folder = procedure_param2;
-                string description = procedure_param3;
+                string serverFileName = procedure_param3;
                 string localfullpath = procedure_param4;
 
-                Chrono_sharepoint_conn.SharepointCopyService.Copy l = new SharepointCopyService.Copy();
-                l.Url = server + "_vti_bin/copy.asmx";
-                l.Credentials = CreateCredentials();
+                Chrono_sharepoint_conn.SharepointCopyService.Copy copyService = new SharepointCopyService.Copy();
+                copyService.Url = server + "_vti_bin/copy.asmx";
+                copyService.Credentials = CreateCredentials();
 
                
-                String fileName = localfullpath;
                 SharepointCopyService.CopyResult[] results;
 
 
@@ -822,22 +819,22 @@ namespace Chrono_sharepoint_conn
 
                 // Example: app "Docs", folder "/a/b/" and name "r.pdf" give server +
                 // "Docs/a/b/r.pdf".
-                string[] destinationUrl = { server + app + folder + description };
+                string[] destinationUrl = { server + app + folder + serverFileName };
 
                 // Copy file
-                System.IO.FileStream fstream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                System.IO.FileStream fstream = new System.IO.FileStream(localfullpath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
 
                 // The whole file is read into memory in a single Read, because CopyIntoItems takes
                 // the content as one byte array.
-                byte[] binaryreader = new byte[fstream.Length];
+                byte[] fileContents = new byte[fstream.Length];
 
-                fstream.Read(binaryreader, 0, Convert.ToInt32(fstream.Length));
+                fstream.Read(fileContents, 0, Convert.ToInt32(fstream.Length));
                 fstream.Close();
             
                 // A return of 0 only means the call itself went through. The outcome for the file
                 // is in results, one entry per destination URL.
-                uint resultCopyInto = l.CopyIntoItems(fileName, destinationUrl, metadata, binaryreader, out results);
+                uint resultCopyInto = copyService.CopyIntoItems(localfullpath, destinationUrl, metadata, fileContents, out results);
 
                 Console.Write("Resultado: {0:D}\n", resultCopyInto);
                 if (resultCopyInto == 0)
