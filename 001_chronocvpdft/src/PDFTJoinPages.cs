@@ -100,7 +100,6 @@ namespace chronocvpdft
 					{
 						System.Console.WriteLine("Exception: " + exp.Message);
 					}
-					
 
 				}
 			}
